@@ -39,22 +39,22 @@ namespace VolumeTouch
 		private System.Windows.Forms.ContextMenu		contextMenu;
 		private System.ComponentModel.IContainer		components;
 		private System.Windows.Forms.NotifyIcon			trayIcon;
-		private System.Windows.Forms.MenuItem			menuItem4;
-		private System.Windows.Forms.MenuItem			menuItem7;
+		private System.Windows.Forms.MenuItem			menuSeparatorPrograms;
+		private System.Windows.Forms.MenuItem			menuSeparatorExit;
 		private System.Windows.Forms.MenuItem			menuVolumeControl;
 		private System.Windows.Forms.MenuItem			menuSoundRecorder;
 		private System.Windows.Forms.MenuItem			menuEnable;
 		private System.Windows.Forms.MenuItem			menuExit;
 		private System.Windows.Forms.MenuItem			menuAudioProperties;
-		private System.Windows.Forms.MenuItem			menuItem1;
-		private System.Windows.Forms.MenuItem			menuItem2;
+		private System.Windows.Forms.MenuItem			menuKeyCombination;
+		private System.Windows.Forms.MenuItem			menuMouseMode;
 		private System.Windows.Forms.MenuItem			menuShiftCtrl;
 		private System.Windows.Forms.MenuItem			menuShiftAlt;
 		private System.Windows.Forms.MenuItem			menuCtrlAlt;
 		private System.Windows.Forms.MenuItem			menuMouseWheel;
 		private System.Windows.Forms.MenuItem			menuMouseRightLeft;
 		private System.Windows.Forms.MenuItem			menuMouseUpDown;
-		private System.Windows.Forms.MenuItem			menuItem3;
+		private System.Windows.Forms.MenuItem			menuSkin;
 		private System.Windows.Forms.MenuItem			menuSkin2;
 		private System.Windows.Forms.MenuItem			menuSkin5;
 		private System.Windows.Forms.MenuItem			menuSkin3;
@@ -102,21 +102,21 @@ namespace VolumeTouch
 			this.menuVolumeControl = new System.Windows.Forms.MenuItem();
 			this.menuSoundRecorder = new System.Windows.Forms.MenuItem();
 			this.menuAudioProperties = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.menuSeparatorPrograms = new System.Windows.Forms.MenuItem();
+			this.menuKeyCombination = new System.Windows.Forms.MenuItem();
 			this.menuShiftCtrl = new System.Windows.Forms.MenuItem();
 			this.menuShiftAlt = new System.Windows.Forms.MenuItem();
 			this.menuCtrlAlt = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.menuMouseMode = new System.Windows.Forms.MenuItem();
 			this.menuMouseWheel = new System.Windows.Forms.MenuItem();
 			this.menuMouseUpDown = new System.Windows.Forms.MenuItem();
 			this.menuMouseRightLeft = new System.Windows.Forms.MenuItem();
 			this.menuEnable = new System.Windows.Forms.MenuItem();
-			this.menuItem7 = new System.Windows.Forms.MenuItem();
+			this.menuSeparatorExit = new System.Windows.Forms.MenuItem();
 			this.menuExit = new System.Windows.Forms.MenuItem();
 			this.helpProvider = new System.Windows.Forms.HelpProvider();
 			this.keyTimer = new System.Timers.Timer();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
+			this.menuSkin = new System.Windows.Forms.MenuItem();
 			this.menuSkin2 = new System.Windows.Forms.MenuItem();
 			this.menuSkin5 = new System.Windows.Forms.MenuItem();
 			this.menuSkin3 = new System.Windows.Forms.MenuItem();
@@ -132,13 +132,13 @@ namespace VolumeTouch
 																						 this.menuVolumeControl,
 																						 this.menuSoundRecorder,
 																						 this.menuAudioProperties,
-																						 this.menuItem4,
-																						 this.menuItem1,
-																						 this.menuItem2,
-																						 this.menuItem3,
+																						 this.menuSeparatorPrograms,
+																						 this.menuKeyCombination,
+																						 this.menuMouseMode,
+																						 this.menuSkin,
 																						 this.menuMute,
 																						 this.menuEnable,
-																						 this.menuItem7,
+																						 this.menuSeparatorExit,
 																						 this.menuExit});
 			
 			//---------------------------------
@@ -166,18 +166,18 @@ namespace VolumeTouch
 			//---------------------------------
 			//Separator
 			//---------------------------------
-			this.menuItem4.Index = 3;
-			this.menuItem4.Text = "-";
+			this.menuSeparatorPrograms.Index = 3;
+			this.menuSeparatorPrograms.Text = "-";
 
 			//---------------------------------
 			//Key mode
 			//---------------------------------
-			this.menuItem1.Index = 4;
-			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuKeyCombination.Index = 4;
+			this.menuKeyCombination.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.menuShiftCtrl,
 																					  this.menuShiftAlt,
 																					  this.menuCtrlAlt});
-			this.menuItem1.Text = "Choose Key Combination";
+			this.menuKeyCombination.Text = "Choose Key Combination";
 
 			//sub item 1
 			this.menuShiftCtrl.Checked = true;
@@ -201,12 +201,12 @@ namespace VolumeTouch
 			//---------------------------------
 			//Mouse mode
 			//---------------------------------
-			this.menuItem2.Index = 5;
-			this.menuItem2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuMouseMode.Index = 5;
+			this.menuMouseMode.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.menuMouseWheel,
 																					  this.menuMouseUpDown,
 																					  this.menuMouseRightLeft});
-			this.menuItem2.Text = "Choose Mouse Mode" ;
+			this.menuMouseMode.Text = "Choose Mouse Mode" ;
 			
 			//sub item 1
 			this.menuMouseWheel.Checked = true;
@@ -238,8 +238,8 @@ namespace VolumeTouch
 			//---------------------------------
 			//Separator
 			//---------------------------------
-			this.menuItem7.Index = 9;
-			this.menuItem7.Text = "-";
+			this.menuSeparatorExit.Index = 9;
+			this.menuSeparatorExit.Text = "-";
 			
 			//---------------------------------
 			//Exit menu item
@@ -259,14 +259,14 @@ namespace VolumeTouch
 			//---------------------------------
 			//Skins
 			//---------------------------------
-			this.menuItem3.Index = 6;
-			this.menuItem3.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuSkin.Index = 6;
+			this.menuSkin.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.menuSkin2,
 																					  this.menuSkin5,
 																					  this.menuSkin3,
 																					  this.menuSkin4,
 																					  this.menuSkin1});
-			this.menuItem3.Text = "Choose Skin";
+			this.menuSkin.Text = "Choose Skin";
 
 			//sub item 2
 			this.menuSkin2.Index = 0;
