@@ -435,7 +435,7 @@ namespace VolumeTouch
 				if (mouseMode == MOUSE_V)
 				{
 					int		yPos = Math.Min(Math.Max(e.Y, 0), SystemInformation.PrimaryMonitorSize.Height);	//Get mouse Y and round it to boundaries
-					double	percent = ((double) (yPos)) / ((double) SystemInformation.PrimaryMonitorSize.Height);//Get percentage height
+					double	percent = (double) yPos / SystemInformation.PrimaryMonitorSize.Height;//Get percentage height
 					int		newVol = GetMaxVolume() - ((int) (GetMaxVolume() * percent));			//Set new volume
 					
 					AudioMixerHelper.SetVolume(newVol);
@@ -448,7 +448,7 @@ namespace VolumeTouch
 				if (mouseMode == MOUSE_H)
 				{
 					int		xPos = Math.Min(Math.Max(e.X, 0), SystemInformation.PrimaryMonitorSize.Width);//Get mouse X and round it to boundaries
-					double	percent = ((double) (xPos)) / ((double) SystemInformation.PrimaryMonitorSize.Width);	//Get percentage width
+					double	percent = (double) xPos / SystemInformation.PrimaryMonitorSize.Width;	//Get percentage width
 					int		newVol = ((int) (GetMaxVolume() * percent));						//Set new volume
 					
 					AudioMixerHelper.SetVolume(newVol);
